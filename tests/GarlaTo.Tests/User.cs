@@ -81,6 +81,7 @@ namespace GarlaTo.Tests
         {
             Open.Set();
             phone.Kill();
+            site.Close();
         }
     }
 }
