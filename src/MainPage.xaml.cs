@@ -88,12 +88,12 @@ for (var i = 0; i < d.length; i++) {
             }
             else if (e.Url.ToLower().Contains("tel:"))
             {
+                e.Cancel = true;
                 try
                 {
                     // The number is passed lower-cased with the "tel:" prefix removed. The
-                    // navigation is cancelled only if the dialer opened without throwing.
+                    // navigation is cancelled even if the dialer fails to open.
                     Xamarin.Essentials.PhoneDialer.Open(e.Url.ToLower().Replace("tel:", ""));
-                    e.Cancel = true;
                 }
                 catch (ArgumentNullException anEx)
                 {
@@ -174,7 +174,7 @@ for (var i = 0; i < d.length; i++) {
                 else
                 {
                     webview.Source = NorbeRelDomain + "/Product";
-                    backCount = 1;
+                    backCount = 0;
                 }
 
                 return true;

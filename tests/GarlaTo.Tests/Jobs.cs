@@ -56,7 +56,7 @@ namespace GarlaTo.Tests
             Type("tap tel:+44 123");
             Expect("navigating tel:+44 123", "dialer +44 123", "cancelled");
             Type("tap tel:");
-            Expect("navigating tel:", "navigated tel: Failure");
+            Expect("navigating tel:", "cancelled");
         }
     }
 
@@ -113,13 +113,13 @@ namespace GarlaTo.Tests
         }
 
         [Fact]
-        public void TwoBacksBeforeProductLoadsClose()
+        public void TwoBacksBeforeProductLoadsStayOpen()
         {
             OnHome();
             Open.Reset();
             Type("back");
             Type("back");
-            Expect("navigating " + Home + "/Product", "exit");
+            Expect("navigating " + Home + "/Product", "navigating " + Home + "/Product");
         }
     }
 }
