@@ -11,7 +11,7 @@ namespace GarlaTo
         public MainPage()
         {
             InitializeComponent();
-            RefreshCommand = new Command(OnRefreshB);
+            RefreshCommand = new Command(OnRefresh);
             rfView.Command = RefreshCommand;
             webview.Navigating += Webview_Navigating;
             webview.Navigated += Webview_Navigated;
@@ -121,7 +121,7 @@ for (var i = 0; i < d.length; i++) {
         {            
             webview.Source = NorbeRelDomain;                      
         }
-        private void OnRefreshB()
+        private void OnRefresh()
         {
             // Loading currentUrl clears it, so a second refresh before the next navigation calls
             // Reload instead.
