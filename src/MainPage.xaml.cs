@@ -76,7 +76,7 @@ for (var i = 0; i < d.length; i++) {
             {
                 // Strip the marker, then drop a trailing '?' or '&' it leaves behind, e.g.
                 // "/a?target=blank" becomes "/a".
-                var url = e.Url.Replace("target=blank", ""); ;
+                var url = e.Url.Replace("target=blank", "");
                 url = (url.EndsWith("?") || url.EndsWith("&")) ? url.Remove(url.Length - 1) : url;
                 Xamarin.Essentials.Launcher.OpenAsync(url);
                 e.Cancel = true;
