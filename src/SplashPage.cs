@@ -11,7 +11,7 @@ namespace GarlaTo
         {
             NavigationPage.SetHasNavigationBar(this, false);
 
-            var sub = new AbsoluteLayout();
+            var layout = new AbsoluteLayout();
             splashImage = new Image
             {
                 Source = "norberellogo",
@@ -23,9 +23,9 @@ namespace GarlaTo
             // keeps its 100 by 100 request.
             AbsoluteLayout.SetLayoutFlags(splashImage, AbsoluteLayoutFlags.PositionProportional);
             AbsoluteLayout.SetLayoutBounds(splashImage, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
-            sub.Children.Add(splashImage);
+            layout.Children.Add(splashImage);
             this.BackgroundColor = Color.FromHex("#004abd");
-            Content = sub;
+            Content = layout;
             
         }
 
