@@ -46,7 +46,7 @@ namespace GarlaTo.Tests
         }
 
         [Fact]
-        public void OtherLinksLeaveTheAppOnlyWhenTheyOpen()
+        public void OtherLinksLeaveTheApp()
         {
             OnHome();
             Type("tap " + Home + "/a?x=1&target=blank");
